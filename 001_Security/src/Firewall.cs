@@ -53,7 +53,7 @@ namespace Security
                     if(Servidor == ServidorEnum.Azure)
                         return EncodeJWEAzure(payload);
                     return EncodeJWE(payload);
-                case EncriptacionMetodoEnum.JSON:
+                case EncriptacionMetodoEnum.TextoPlano:
                     return EncodeJSON(payload);
             }
 

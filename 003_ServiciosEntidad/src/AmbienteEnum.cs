@@ -10,6 +10,10 @@ namespace Servicios.Entidad
         /// </summary>
         Desarollo = 1,
         QA = 2,
-        Produccion = 3
+        Produccion = 3,
+        /// <summary>
+        /// Equipo local: base de datos PostgreSQL de appsettings.json.
+        /// </summary>
+        Local = 4
     }
 }

@@ -28,10 +28,8 @@ namespace Servicios.Entidad
         [Required]
         public string UrlHigh { get; set; }
 
-        [Required]
         public string UrlMid { get; set; }
 
-        [Required]
         public string UrlLow { get; set; }
 
         public string UrlVideo { get; set; }

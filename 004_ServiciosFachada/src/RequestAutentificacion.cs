@@ -27,21 +27,22 @@ namespace Servicios.Fachada
             var header = request.Headers[headerContentType];
             header = request.Headers[headerAutentificacion];
             if (header.Count == 0)
-                return EstatusRespuestaEnum.NoAutorizado;
+                return EstatusRespuestaEnum.UNAUTHORIZED;
 
             var ruta = request.Path.Value.ToLower();
-            var optionsBuilder = new DbContextOptionsBuilder<AccesoDatos>().UseSqlServer(Startup.GetCadenaConexion());
+            var optionsBuilder = new DbContextOptionsBuilder<AccesoDatos>();
+            Startup.UsarProveedor(optionsBuilder);
             var contexto = new AccesoDatos(optionsBuilder.Options);
 
             var sesion = contexto.Sesion.Include(p => p.Usuario).Where(p => p.Token == header.First() && p.Usuario.Activo).FirstOrDefault();
             if (sesion == null)
-                return EstatusRespuestaEnum.NoAutorizado;
+                return EstatusRespuestaEnum.UNAUTHORIZED;
 
             if (sesion.Caducada || (DateTime.Now > sesion.Finaliza && !ServiciosSinCaducidad.Contains(ruta)))
             {
                 contexto.Sesion.Remove(sesion);
                 contexto.SaveChanges();
-                return EstatusRespuestaEnum.CaducoSesion;
+                return EstatusRespuestaEnum.UNAUTHORIZED;
             }
 
             return EstatusRespuestaEnum.OK;
@@ -54,9 +55,9 @@ namespace Servicios.Fachada
                 response.Encriptacion = EncriptacionMetodoEnum.JWE;
 
             if (request.Headers.ContainsKey(headerDesarrollo))
-                response.Encriptacion = EncriptacionMetodoEnum.Normal;
+                response.Encriptacion = EncriptacionMetodoEnum.TextoPlano;
 
-            var lenguaje = request.Headers.ContainsKey(headerLenguaje) ? request.Headers[headerLenguaje].First() : IdiomaEnum.Español.ToString("g");
+            var lenguaje = request.Headers.ContainsKey(headerLenguaje) ? request.Headers[headerLenguaje].First() : IdiomaEnum.es.ToString("g");
             response.Idioma = (IdiomaEnum)Enum.Parse(typeof(IdiomaEnum), lenguaje);
         }
 

@@ -22,9 +22,9 @@ namespace Servicios.Fachada
     public class Startup
     {
         private static AmbienteEnum Conexion = AmbienteEnum.Local;
-        private static IdiomaEnum IdiomaDefault = IdiomaEnum.Español;
+        private static IdiomaEnum IdiomaDefault = IdiomaEnum.es;
 
-        public IConfiguration Configuration;
+        public static IConfiguration Configuration;
         public Startup(IConfiguration configuration)
         {
             Configuration = configuration;
@@ -38,12 +38,12 @@ namespace Servicios.Fachada
 
             var connectionString = Configuration.GetConnectionString("DefaultConnection");
             connectionString = GetCadenaConexion();
-            services.AddDbContext<AccesoDatos>(options => options.UseSqlServer(connectionString).UseQueryTrackingBehavior(Microsoft.EntityFrameworkCore.QueryTrackingBehavior.NoTracking), ServiceLifetime.Scoped, ServiceLifetime.Scoped);
+            services.AddDbContext<AccesoDatos>(options => UsarProveedor(options).UseQueryTrackingBehavior(Microsoft.EntityFrameworkCore.QueryTrackingBehavior.NoTracking), ServiceLifetime.Scoped, ServiceLifetime.Scoped);
             services.AddLocalization(options => options.ResourcesPath = "Recursos");
             services.Configure<RequestLocalizationOptions>(options =>
             {
                 options.DefaultRequestCulture = new RequestCulture(IdiomaDefault.ToString("g"));
-                var lenguajes = new[] { new CultureInfo(IdiomaEnum.Español.ToString("g")), new CultureInfo(IdiomaEnum.Ingles.ToString("g")) };
+                var lenguajes = new[] { new CultureInfo(IdiomaEnum.es.ToString("g")), new CultureInfo(IdiomaEnum.en.ToString("g")) };
                 options.SupportedCultures = lenguajes;
                 options.SupportedUICultures = lenguajes;
 
@@ -55,6 +55,18 @@ namespace Servicios.Fachada
                 }));
             });
             services.AddControllers();
+            Servicios.Dominio.HelperCorreo.Configuracion = Configuration.GetSection("Correo");
+        }
+
+        /// <summary>
+        /// Proveedor de la base de datos según el ambiente: PostgreSQL en Local, SQL Server en los demás.
+        /// </summary>
+        public static DbContextOptionsBuilder UsarProveedor(DbContextOptionsBuilder options)
+        {
+            if (Conexion != AmbienteEnum.Local)
+                return options.UseSqlServer(GetCadenaConexion());
+            System.AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+            return options.UseNpgsql(GetCadenaConexion()).AddInterceptors(new ProcedimientoInterceptor());
         }
 
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
@@ -97,10 +109,9 @@ namespace Servicios.Fachada
             switch (Conexion)
             {
                 case AmbienteEnum.Local:
-                    cadenaConexion =
-                    @"Server=tcp:db.example,1433;Database=APP_DEV;User ID=<usuario>;Password=<contraseña>; Connection Timeout=0";
+                    cadenaConexion = Configuration.GetConnectionString("DefaultConnection");
                     break;
-                case AmbienteEnum.Desarrollo:
+                case AmbienteEnum.Desarollo:
                     cadenaConexion = @"Server=tcp:db.example,1433;Database=DEV_APP;User ID=<usuario>;Password=<contraseña>; Connection Timeout=0";
                     break;
                 case AmbienteEnum.Produccion:

@@ -148,8 +148,8 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                         opcionesMenu.Add(new OpcionMenu()
                         {
-                            TipoModulo = TipoModuloEnum.SubModulo,
-                            TipoModuloNombre = localizacion[TipoModuloEnum.SubModulo.ToString("G")],
+                            TipoModulo = TipoModuloEnum.Submodulo,
+                            TipoModuloNombre = localizacion[TipoModuloEnum.Submodulo.ToString("G")],
                             PantallaId = submodulo.SubmoduloId,
                             Titulo = submodulos1 == null ? string.Empty : submodulos1.Nombre,
                             Icono = submodulo.Icono,
@@ -248,6 +248,8 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 {
                     RequestAutentificacion.ProcesarPeticion(Request, response);
                     SaveModulo saveModulo = request.GetData<SaveModulo>(response.Encriptacion);
+                    // The context answers queries untracked; the rows whose order is set below must be tracked to be saved.
+                    DbContext.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.TrackAll;
 
                     //validamos antes de guardar
                     new Dominio.ValidarModulo().ValidarEntidad(saveModulo.Modulo, DbContext.Modulo, DbContext.ModuloPorIdioma);
@@ -293,7 +295,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                                     pantalla.OrdenModulo = orden;
                                 }
                             }
-                        }else if (OpcionMenu.TipoModulo == TipoModuloEnum.SubModulo)
+                        }else if (OpcionMenu.TipoModulo == TipoModuloEnum.Submodulo)
                         {
                             Submodulo submodulo = DbContext.Submodulo.Find(OpcionMenu.PantallaId);
                             if(submodulo != null)

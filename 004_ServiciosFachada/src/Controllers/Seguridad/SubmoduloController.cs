@@ -129,8 +129,8 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                         opcionesMenu.Add(new OpcionMenu
                         {
-                            TipoModulo = TipoModuloEnum.Hijo,
-                            TipoModuloNombre = localizacion[TipoModuloEnum.Hijo.ToString("G")],
+                            TipoModulo = TipoModuloEnum.Pantalla,
+                            TipoModuloNombre = localizacion[TipoModuloEnum.Pantalla.ToString("G")],
                             Ruta = pantalla.Ruta,
                             PantallaId = pantalla.PantallaId,
                             Titulo = pantallaIdioma == null ? string.Empty : pantallaIdioma.Nombre,
@@ -226,6 +226,8 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     RequestAutentificacion.ProcesarPeticion(Request, response);
 
                     SaveSubmodulo saveSubmodulo = request.GetData<SaveSubmodulo>(response.Encriptacion);
+                    // The context answers queries untracked; the rows whose order is set below must be tracked to be saved.
+                    DbContext.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.TrackAll;
                     // Validation runs before anything is tracked, so a failed check leaves the
                     // context untouched.
                     new ValidarSubmodulo().ValidarEntidad(saveSubmodulo.Submodulo, DbContext.Submodulo);
@@ -250,7 +252,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     // gives orders 1 and 3.
                     saveSubmodulo.Pantallas.ForEach(OpcionMenu =>
                         {
-                            if (OpcionMenu.TipoModulo == TipoModuloEnum.Hijo)
+                            if (OpcionMenu.TipoModulo == TipoModuloEnum.Pantalla)
                             {
                                 // Actualizar la pantalla.
                                 Pantalla pantalla = DbContext.Pantalla.Find(OpcionMenu.PantallaId);

@@ -67,10 +67,10 @@ namespace Servicios.Fachada.Controllers.Sistema
                                 item.Sugerencias = GetValueFromCell(workbookPart, r, 6).Replace("\"", string.Empty);
                                 item.RedSocial = GetValueFromCell(workbookPart, r, 7);
                                 item.Eventos = GetValueFromCell(workbookPart, r, 8);
-                                item.FotoPerfil = int.Parse(GetValueFromCell(workbookPart, r, 8));
-                                item.Portada = int.Parse(GetValueFromCell(workbookPart, r, 9));
-                                item.ImagenCuadrada = int.Parse(GetValueFromCell(workbookPart, r, 10));
-                                item.ImagenHorizontal = int.Parse(GetValueFromCell(workbookPart, r, 11));
+                                item.FotoPerfil = int.Parse(GetValueFromCell(workbookPart, r, 9));
+                                item.Portada = int.Parse(GetValueFromCell(workbookPart, r, 10));
+                                item.ImagenCuadrada = int.Parse(GetValueFromCell(workbookPart, r, 11));
+                                item.ImagenHorizontal = int.Parse(GetValueFromCell(workbookPart, r, 12));
                                 data.Add(item);
                             }
                             index++;
@@ -679,7 +679,7 @@ namespace Servicios.Fachada.Controllers.Sistema
         }
 
         [HttpGet]
-        [Route("/")]
+        [Route("/{ImagenId:int}")]
         public ActionResult<Response> GetOneImagen(int? ImagenId = null, string Nombre = null, string UrlLow = null, string UrlMid = null, string UrlHigh = null, string Descripcion = null, string PalabrasClave = null, int? TipoContenidoId = null, bool? Estatus = null)
         {
             try
