@@ -9,6 +9,8 @@ namespace Security
     /// </summary>
     public class Response
     {
+        private static readonly Firewall firewall = new Firewall();
+
         [JsonIgnore]
         public EncriptacionMetodoEnum Encriptacion;
         [JsonIgnore]
@@ -35,7 +37,7 @@ namespace Security
             Mensaje = string.IsNullOrEmpty(mensaje)
                 ? ((DescriptionAttribute)typeof(EstatusRespuestaEnum).GetField(estatus.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false)[0]).Description
                 : mensaje;
-            Data = data == null ? null : new Firewall().Encode(data, Encriptacion);
+            Data = data == null ? null : firewall.Encode(data, Encriptacion);
             return this;
         }
     }

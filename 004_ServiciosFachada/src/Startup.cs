@@ -36,8 +36,6 @@ namespace Servicios.Fachada
             services.AddCors();
             services.AddControllers();
 
-            var connectionString = Configuration.GetConnectionString("DefaultConnection");
-            connectionString = GetCadenaConexion();
             services.AddDbContext<AccesoDatos>(options => UsarProveedor(options).UseQueryTrackingBehavior(Microsoft.EntityFrameworkCore.QueryTrackingBehavior.NoTracking), ServiceLifetime.Scoped, ServiceLifetime.Scoped);
             services.AddLocalization(options => options.ResourcesPath = "Recursos");
             services.Configure<RequestLocalizationOptions>(options =>
