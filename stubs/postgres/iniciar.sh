@@ -9,5 +9,5 @@ como_postgres() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q "$@"; }
 como_postgres -c "ALTER USER postgres PASSWORD 'postgres'"
 if [ -z "$(como_postgres -tAc "SELECT 1 FROM pg_database WHERE datname = 'backend'")" ]; then
     como_postgres -c "CREATE DATABASE backend"
-    como_postgres -d backend -f esquema.sql -f datos.sql
+    cat esquema.sql datos.sql | como_postgres -d backend
 fi
