@@ -85,14 +85,16 @@ namespace Security
 
 		public string EncodeJWE(dynamic payload)
 		{			
-		    var key = new X509Certificate2(CERT, PWD).PublicKey.Key;			
+		    using var certificado = new X509Certificate2(CERT, PWD);
+		    var key = certificado.PublicKey.Key;			
             return JWT.Encode(payload, key, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512);
 		}
 
         public string EncodeJWEAzure(dynamic payload)
         {
            
-            var key = new X509Certificate2(Bytes, PWD, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet).PublicKey.Key;
+            using var certificado = new X509Certificate2(Bytes, PWD, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet);
+            var key = certificado.PublicKey.Key;
             return JWT.Encode(payload, key, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512);
         }
 
@@ -109,13 +111,15 @@ namespace Security
 
         public T DecodeJWE<T>(string token)
         {
-            var key = new X509Certificate2(CERT, this.PWD, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet).PrivateKey;
+            using var certificado = new X509Certificate2(CERT, this.PWD, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet);
+            var key = certificado.PrivateKey;
             return JsonConvert.DeserializeObject<T>(JWT.Decode(token, key, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512, null));
         }
 
         public T DecodeJWEAzure<T>(string token)
         {            
-            var key = new X509Certificate2(Bytes, this.PWD, X509KeyStorageFlags.MachineKeySet).GetRSAPrivateKey();
+            using var certificado = new X509Certificate2(Bytes, this.PWD, X509KeyStorageFlags.MachineKeySet);
+            using var key = certificado.GetRSAPrivateKey();
             return JsonConvert.DeserializeObject<T>(JWT.Decode(token, key, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512, null));
         }
 

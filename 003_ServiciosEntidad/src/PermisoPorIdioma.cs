@@ -11,11 +11,11 @@ namespace Servicios.Entidad
         [Key]
         public int PermisoPorIdiomaId { get; set; }
         /// <summary>
-        /// Ids are int here, while other tables carry permission and language ids as Int16.
+        /// Each key has the type of the key it points to: int for Permiso, Int16 for Idioma.
         /// </summary>
         public int PermisoId { get; set; }
         public virtual Permiso Permiso { get; set; }
-        public int IdiomaId { get; set; }
+        public short IdiomaId { get; set; }
         public virtual Idioma Idioma { get; set; }
         public string Nombre { get; set; }
     }

@@ -11,7 +11,7 @@ namespace Servicios.Entidad
     {
         [Key]
         public int PermisoPorPantallaId { get; set; }
-        public Int16 PermisoId { get; set; }
+        public int PermisoId { get; set; }
         public virtual Permiso Permiso { get; set; }
         public Int16 PantallaId { get; set; }
         public virtual Pantalla Pantalla { get; set; }

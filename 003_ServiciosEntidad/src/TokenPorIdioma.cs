@@ -11,12 +11,12 @@ namespace Servicios.Entidad
         public int TokenPorIdiomaId { get; set; }
 
         /// <summary>
-        /// Int keys here, while other per-language tables use a short IdiomaId.
+        /// Each key has the type of the key it points to: int for Token, Int16 for Idioma.
         /// </summary>
         public int TokenId { get; set; }
         public virtual Token Token { get; set; }
 
-        public int IdiomaId { get; set; }
+        public short IdiomaId { get; set; }
         public virtual Idioma Idioma { get; set; }
 
         public string Descripcion { get; set; }

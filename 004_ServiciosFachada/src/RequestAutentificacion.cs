@@ -32,7 +32,7 @@ namespace Servicios.Fachada
             var ruta = request.Path.Value.ToLower();
             var optionsBuilder = new DbContextOptionsBuilder<AccesoDatos>();
             Startup.UsarProveedor(optionsBuilder);
-            var contexto = new AccesoDatos(optionsBuilder.Options);
+            using var contexto = new AccesoDatos(optionsBuilder.Options);
 
             var sesion = contexto.Sesion.Include(p => p.Usuario).Where(p => p.Token == header.First() && p.Usuario.Activo).FirstOrDefault();
             if (sesion == null)
@@ -58,7 +58,7 @@ namespace Servicios.Fachada
                 response.Encriptacion = EncriptacionMetodoEnum.TextoPlano;
 
             var lenguaje = request.Headers.ContainsKey(headerLenguaje) ? request.Headers[headerLenguaje].First() : IdiomaEnum.es.ToString("g");
-            response.Idioma = (IdiomaEnum)Enum.Parse(typeof(IdiomaEnum), lenguaje);
+            response.Idioma = Enum.TryParse(lenguaje, out IdiomaEnum idioma) ? idioma : IdiomaEnum.es;
         }
 
         public static UsuarioToken GetUsuarioPeticion(IHeaderDictionary headers)

@@ -28,7 +28,7 @@ namespace Servicios.Pruebas
             var libro = documento.AddWorkbookPart();
             libro.Workbook = new Workbook();
             var hoja = libro.AddNewPart<WorksheetPart>();
-            hoja.Worksheet = new Worksheet(new SheetData(filas.Select(fila => new Row(fila.Select(valor => new Cell { DataType = CellValues.String, CellValue = new CellValue(valor) })))));
+            hoja.Worksheet = new Worksheet(new SheetData(filas.Select((fila, i) => new Row(fila.Select((valor, j) => new Cell { CellReference = $"{(char)('A' + j)}{i + 1}", DataType = CellValues.String, CellValue = new CellValue(valor) }).Where(celda => celda.CellValue.Text != "")))));
             libro.Workbook.AppendChild(new Sheets(new Sheet { Id = libro.GetIdOfPart(hoja), SheetId = 1, Name = "Hoja1" }));
         }
 
@@ -43,14 +43,14 @@ namespace Servicios.Pruebas
             EscribirHoja(Path.Combine(AppContext.BaseDirectory, "archivo.xlsx"),
                 new[] { "Nombre", "Descripcion", "PalabrasClave", "TipoContenidoId", "Estatus", "Sugerencias", "RedSocial", "Eventos", "FotoPerfil", "Portada", "ImagenCuadrada", "ImagenHorizontal" },
                 new[] { "Importada playa", "Atardecer", "playa|sol", contenido, "1", "\"Disfruta\"|Relájate", $"{red1}|{red2}", $"{evento1}|{evento2}", "1", "0", "1", "0" },
-                new[] { "Importada monte", "Nieve", "monte", contenido, "0", "Aventura", $"{red1}", $"{evento1}", "0", "1", "0", "1" });
+                new[] { "Importada monte", "", "monte", contenido, "0", "Aventura", $"{red1}", $"{evento1}", "0", "1", "0", "1" });
 
             var filas = e.Datos(HttpMethod.Post, "/api/imagen/importar", new { });
             Assert.Equal(2, filas.Count());
             using var c = e.Contexto();
             var playa = c.Imagen.Single(p => p.Nombre == "Importada playa");
             var monte = c.Imagen.Single(p => p.Nombre == "Importada monte");
-            Assert.False(monte.Estatus);
+            Assert.Equal((false, ""), (monte.Estatus, monte.Descripcion));
             Assert.Equal(new[] { "Disfruta", "Relájate" }, c.SugerenciaPorImagen.Where(p => p.ImagenId == playa.ImagenId).OrderBy(p => p.Titulo).Select(p => p.Sugerencia));
             Assert.Equal(new[] { (red1, 1, 400), (red1, 3, 1080), (red2, 1, 400), (red2, 3, 1080) },
                 c.RedSocialPorImagen.Where(p => p.ImagenId == playa.ImagenId).OrderBy(p => p.RedSocialId).ThenBy(p => p.TipoImagenId).AsEnumerable().Select(p => (p.RedSocialId, p.TipoImagenId, p.Alto)));
@@ -102,6 +102,8 @@ namespace Servicios.Pruebas
             var pagina = e.Datos(HttpMethod.Get, "/api/imagen/buscar?query=zqa,zqb&pageSize=1&pageNumber=2&showTotals=1");
             Assert.Equal(new[] { b.ImagenId }, pagina["data"].Select(p => (int)p["ImagenId"]));
             Assert.Equal((2, 2, JTokenType.Null), ((int)pagina["totalResults"], (int)pagina["totalPages"], pagina["next"].Type));
+            var favoritas = e.Datos(HttpMethod.Get, "/api/imagen/buscar?query=zqa,zqb&favoritos=1&showTotals=1&pageSize=3");
+            Assert.Equal((1, 1), ((int)favoritas["totalResults"], (int)favoritas["totalPages"]));
         }
 
         [Fact]
@@ -142,6 +144,8 @@ namespace Servicios.Pruebas
             Assert.Equal(imagen, (int)mio["favoritos"].Single()["ImagenId"]);
             Assert.Equal(imagen, (int)mio["descargas"].Single()["ImagenId"]);
             Assert.StartsWith("http://127.0.0.1:8023/archivos/ediciones/editada.png?st=", (string)mio["edicionesPersonalizadas"].Single()["URL"]);
+            var sinMembresia = e.Agregar(new Usuario { TipoUsuarioId = 2, Cuenta = "sinmembresia@prueba.com", Password = "X", Activo = true, IdiomaId = 1, Persona = new Persona { Nombres = "Sin membresía", FechaRegistro = DateTime.Now } });
+            Assert.Empty(e.Datos(HttpMethod.Get, "/api/imagen/usuario", token: e.NuevaSesion(sinMembresia.Cuenta))["logotipos"]);
 
             e.Datos(HttpMethod.Post, "/api/imagen/favorito", new FavoritoPorUsuario { ImagenId = imagen }, token);
             using var c = e.Contexto();

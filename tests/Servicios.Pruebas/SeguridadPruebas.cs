@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using Servicios.Dominio;
 using Servicios.Entidad;
@@ -89,6 +90,12 @@ namespace Servicios.Pruebas
             using var c = e.Contexto();
             Assert.Equal("/despues", c.Pantalla.Find(pantalla.PantallaId).Ruta);
             Assert.Equal(new[] { "Pantalla después 1", "Pantalla después 2" }, c.PantallaPorIdioma.Where(p => p.PantallaId == pantalla.PantallaId).OrderBy(p => p.IdiomaId).Select(p => p.Nombre));
+
+            var nueva = Interno(e.Datos(HttpMethod.Get, "/api/pantalla/detalle?pantallaId=0"), "pantalla").ToObject<Pantalla>();
+            nueva.Ruta = "/nueva";
+            nueva.Idioma.ForEach(p => { p.Nombre = "Pantalla nueva " + p.IdiomaId; p.Idioma = null; });
+            e.Datos(HttpMethod.Post, "/api/pantalla", nueva);
+            Assert.Equal(2, c.PantallaPorIdioma.Count(p => p.Nombre.StartsWith("Pantalla nueva") && p.PantallaId == c.Pantalla.Single(q => q.Ruta == "/nueva").PantallaId));
         }
 
         [Fact]
@@ -109,7 +116,13 @@ namespace Servicios.Pruebas
             var usuario = e.NuevoUsuario("perfil@prueba.com");
             var permiso = e.Agregar(new Permiso { Clave = "EDITAR", Activo = true });
             e.Agregar(new PermisoPorIdioma { PermisoId = permiso.PermisoId, IdiomaId = 1, Nombre = "Editar" });
-            var permisoPantalla = e.Agregar(new PermisoPorPantalla { PermisoId = (short)permiso.PermisoId, PantallaId = e.Agregar(new Pantalla { Activo = true, Ruta = "/perfil" }).PantallaId });
+            var permisoPantalla = e.Agregar(new PermisoPorPantalla { PermisoId = permiso.PermisoId, PantallaId = e.Agregar(new Pantalla { Activo = true, Ruta = "/perfil" }).PantallaId });
+            using (var c = e.Contexto())
+            {
+                Assert.Equal("EDITAR", c.PermisoPorPantalla.Include(p => p.Permiso).Single(p => p.PermisoPorPantallaId == permisoPantalla.PermisoPorPantallaId).Permiso.Clave);
+                Assert.Equal("es", c.PermisoPorIdioma.Include(p => p.Idioma).Single(p => p.PermisoId == permiso.PermisoId).Idioma.Clave);
+            }
+            e.Agregar(new Usuario { TipoUsuario = new TipoUsuario { ExpresionPassword = ".{6,}", Activo = true }, Cuenta = "sintraduccion@prueba.com", Password = "X", Activo = true, IdiomaId = 1, Persona = new Persona { Nombres = "Sin traducción", FechaRegistro = System.DateTime.Now } });
             var perfil = new Perfil { Activo = true, Idioma = new List<PerfilPorIdioma> { new PerfilPorIdioma { IdiomaId = 1, Nombre = "Vendedor" }, new PerfilPorIdioma { IdiomaId = 2, Nombre = "Seller" } } };
             e.Datos(HttpMethod.Post, "/api/perfil", new SavePerfil { Perfil = perfil, UsuariosAsignados = new List<int> { usuario.UsuarioId }, PermisosAsignados = new List<int> { permisoPantalla.PermisoPorPantallaId } });
             var perfilId = (short)e.Datos(HttpMethod.Get, "/api/perfil")["perfil"].Single(p => (string)p["Nombre"] == "Vendedor")["PerfilId"];
@@ -117,6 +130,7 @@ namespace Servicios.Pruebas
             var detalle = e.Datos(HttpMethod.Get, "/api/perfil/detalle?perfilId=" + perfilId);
             Assert.True((bool)detalle["usuarios"].Single(p => (int)p["UsuarioId"] == usuario.UsuarioId)["Asignado"]);
             Assert.False((bool)detalle["usuarios"].Single(p => (int)p["UsuarioId"] == 1)["Asignado"]);
+            Assert.All(detalle["usuarios"], p => Assert.Equal("", (string)p["Password"]));
             Assert.True((bool)detalle["permisos"].Single(p => (int)p["PermisoPorPantallaId"] == permisoPantalla.PermisoPorPantallaId)["Asignado"]);
 
             perfil = Interno(detalle, "perfil").ToObject<Perfil>();
@@ -142,6 +156,8 @@ namespace Servicios.Pruebas
             e.Agregar(new PlantillaCorreoPorIdioma { PlantillaCorreoId = plantilla.PlantillaCorreoId, IdiomaId = 2, Asunto = "Subject en", HTML = "<p>en</p>" });
             var token = e.Agregar(new Token { Clave = "{Nombre}" });
             e.Agregar(new TokenPorIdioma { TokenId = token.TokenId, IdiomaId = 1, Descripcion = "Nombre del usuario" });
+            using (var c = e.Contexto())
+                Assert.Equal("es", c.TokenPorIdioma.Include(p => p.Idioma).Single(p => p.TokenId == token.TokenId).Idioma.Clave);
             e.Agregar(new TokenPorPlantillaCorreo { TokenId = token.TokenId, PlantillaCorreoId = plantilla.PlantillaCorreoId });
 
             Assert.Contains("Asunto es", e.Datos(HttpMethod.Get, "/api/plantillacorreo")["plantillas"].Select(p => (string)p["Asunto"]));
@@ -211,6 +227,7 @@ namespace Servicios.Pruebas
         {
             var lista = e.Datos(HttpMethod.Get, "/api/usuarioadmin")["Lista"];
             Assert.Equal("Administrador", (string)lista.Single(p => (int)p["UsuarioId"] == 1)["TipoUsuario"]["Nombre"]);
+            Assert.All(lista, p => Assert.Equal("", (string)p["Password"]));
             foreach (var codigo in new[] { 200, 204, 206, 400, 401, 404, 500 })
                 Assert.Equal(codigo, (int)e.Llamar(HttpMethod.Get, "/api/usuarioadmin/codigo/" + codigo)["estatus"]);
             var detalle = e.Datos(HttpMethod.Get, "/api/usuarioadmin/detalle?usuarioId=1");
@@ -251,6 +268,10 @@ namespace Servicios.Pruebas
             e.Datos(HttpMethod.Post, "/api/usuarioadmin", edicion);
             using (var c = e.Contexto())
                 Assert.DoesNotContain((short)10, c.PerfilPorUsuario.Where(p => p.UsuarioId == usuario.UsuarioId).Select(p => p.PerfilId));
+            edicion.MembresiaPorUsuario = null;
+            e.Datos(HttpMethod.Post, "/api/usuarioadmin", edicion);
+            edicion.Cuenta = Entorno.Admin;
+            Assert.Equal("CuentaRepetida", (string)e.Llamar(HttpMethod.Post, "/api/usuarioadmin", edicion)["mensaje"]);
 
             Assert.Equal("La contraseña se reinició.", (string)e.Llamar(HttpMethod.Put, "/api/usuarioadmin/reiniciarpassword", new UsuarioAdmin { UsuarioId = usuario.UsuarioId, Password = "NUEVA" })["mensaje"]);
             using (var c = e.Contexto())

@@ -36,8 +36,8 @@ namespace Servicios.Pruebas
             e.Agregar(new SubmoduloPorIdioma { SubmoduloId = submodulo.SubmoduloId, IdiomaId = 2, Nombre = "Orders" });
             e.Agregar(new PantallaPorIdioma { PantallaId = libre.PantallaId, IdiomaId = 2, Nombre = "Order list" });
             var permiso = e.Agregar(new Permiso { Clave = "VER", Activo = true });
-            var permisoPantalla = e.Agregar(new PermisoPorPantalla { PermisoId = (short)permiso.PermisoId, PantallaId = permitida.PantallaId });
-            e.Agregar(new PermisoPorPantalla { PermisoId = (short)permiso.PermisoId, PantallaId = negada.PantallaId });
+            var permisoPantalla = e.Agregar(new PermisoPorPantalla { PermisoId = permiso.PermisoId, PantallaId = permitida.PantallaId });
+            e.Agregar(new PermisoPorPantalla { PermisoId = permiso.PermisoId, PantallaId = negada.PantallaId });
             var perfil = e.Agregar(new Perfil { Activo = true });
             e.Agregar(new PermisoPorPerfil { PerfilId = perfil.PerfilId, PermisoPorPantallaId = permisoPantalla.PermisoPorPantallaId });
             e.Agregar(new PerfilPorUsuario { PerfilId = perfil.PerfilId, UsuarioId = usuario.UsuarioId });
@@ -92,6 +92,8 @@ namespace Servicios.Pruebas
                 }
             };
             Assert.Equal("Ok", (string)e.Llamar(HttpMethod.Post, "/api/usuario/edicion", datos)["mensaje"]);
+            var socio = e.NuevoUsuario("socio-edicion@prueba.com");
+            e.Datos(HttpMethod.Post, "/api/usuario/edicion", new UsuarioDTO { UsuarioId = socio.UsuarioId, PersonaId = socio.PersonaId, MembresiaId = 1, TipoUsuarioId = 1, TipoMembresiaId = 1, Nombres = "Socio", Apellidos = "Miembro", NombreEmpresa = "Otra", GiroEmpresa = "Otro", NoContratoMelvetix = "C-2", Logotipos = new List<LogotipoPorMembresia>() }, e.NuevaSesion(socio.Cuenta));
             using var c = e.Contexto();
             Assert.Equal("Ana", c.Persona.Find(1).Nombres);
             Assert.Equal("ACME", c.Persona.Find(otro.PersonaId).NombreEmpresa);

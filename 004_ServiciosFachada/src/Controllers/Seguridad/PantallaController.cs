@@ -202,16 +202,15 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     // returns the localized exception message.
                     validarPantalla.ValidarEntidad(savePantalla, DbContext.Pantalla);
 
-                    // Only existing screens can be saved here; an id of zero or less is rejected
-                    // as not found.
+                    // An existing screen is updated; any other, such as a new screen from Detalle
+                    // with id zero, is inserted.
                     if (savePantalla.PantallaId > 0)
                     {
                         DbContext.Pantalla.Update(savePantalla);
                     }
                     else
                     {
-                        transaccion.Rollback();
-                        return response.Error(localizacion["DatoNoEncontrado"]);
+                        DbContext.Pantalla.Add(savePantalla);
                     }
                     // The screen is saved first so its id is fixed before the translation rows are
                     // tied to it.

@@ -61,10 +61,13 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                 usuarios.ForEach(usuario =>
                 {
-                    usuario.TipoUsuario.Nombre = DbContext.TipoUsuarioView.Where(p => p.IdiomaId == (short)response.Idioma && p.TipoUsuarioId == usuario.TipoUsuarioId).FirstOrDefault().Nombre;
+                    usuario.TipoUsuario.Nombre = DbContext.TipoUsuarioView.Where(p => p.IdiomaId == (short)response.Idioma && p.TipoUsuarioId == usuario.TipoUsuarioId).FirstOrDefault()?.Nombre;
+                    usuario.Password = String.Empty;
                 });
 
                 Perfil perfil = perfilId > 0 ? DbContext.Perfil.Find(perfilId):new Perfil { Activo=true };
+                if (perfil == null)
+                    return response.Error(localizacion["DatoNoEncontrado"]);
 
                 if (perfilId > 0)
                 {

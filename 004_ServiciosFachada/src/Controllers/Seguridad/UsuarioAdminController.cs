@@ -40,7 +40,8 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 listadoUsuarios.ForEach(usuario =>
                 {
                     var tipoUsuario = DbContext.TipoUsuarioView.Where(p => p.TipoUsuarioId == usuario.TipoUsuarioId && p.IdiomaId == (short)response.Idioma).FirstOrDefault();
-                    usuario.TipoUsuario.Nombre = tipoUsuario.Nombre;
+                    usuario.TipoUsuario.Nombre = tipoUsuario?.Nombre;
+                    usuario.Password = String.Empty;
                 });
                 return response.Ok("", new ULista<List<Usuario>>(listadoUsuarios));
             }
@@ -143,12 +144,12 @@ namespace Servicios.Fachada.Controllers.Seguridad
                         DbContext.SaveChanges();
                         if (nuevoUsuario.MembresiaPorUsuario != null)
                         {
-                            var membresiaPorUsuario = DbContext.MembresiaPorUsuario.Where(p => p.UsuarioId == usuario.UsuarioId).FirstOrDefault();
+                            var membresiaPorUsuario = DbContext.MembresiaPorUsuario.Where(p => p.UsuarioId == usuario.UsuarioId).FirstOrDefault() ?? new MembresiaPorUsuario { MembresiaId = nuevoUsuario.MembresiaPorUsuario.MembresiaId, UsuarioId = usuario.UsuarioId };
                             membresiaPorUsuario.TipoUsuarioId = nuevoUsuario.MembresiaPorUsuario.TipoUsuarioId;
                             DbContext.Update(membresiaPorUsuario);
                             DbContext.SaveChanges();
                         }
-                        if (nuevoUsuario.MembresiaPorUsuario.TipoUsuarioId == 1)
+                        if (nuevoUsuario.MembresiaPorUsuario?.TipoUsuarioId == 1)
                         {
                             var perfilPorUsuario = DbContext.PerfilPorUsuario.Where(p => p.PerfilId == 10).Where(p => p.UsuarioId == usuario.UsuarioId).FirstOrDefault();
                             if (perfilPorUsuario == null)
@@ -157,7 +158,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                                 DbContext.SaveChanges();
                             }
                         }
-                        else
+                        else if (nuevoUsuario.MembresiaPorUsuario != null)
                         {
                             var perfilPorUsuario = DbContext.PerfilPorUsuario.Where(p => p.PerfilId == 10).Where(p => p.UsuarioId == usuario.UsuarioId).FirstOrDefault();
                             if (perfilPorUsuario != null)
@@ -231,7 +232,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 catch (Exception e)
                 {
                     transaccion.Rollback();
-                    return response.Error(e.StackTrace);
+                    return response.Error(e.Message);
                 }
             }
         }

@@ -203,7 +203,11 @@ namespace Servicios.Fachada.Controllers.Sistema
 
         private static string GetValueFromCell(WorkbookPart workbookPart, Row row, int cellIndex)
         {
-            var cell = row.Elements<Cell>().ElementAt(cellIndex - 1);
+            var celdas = row.Elements<Cell>();
+            var columna = ((char)('A' + cellIndex - 1)).ToString();
+            var cell = celdas.Any(c => c.CellReference != null) ? celdas.FirstOrDefault(c => c.CellReference?.Value.TrimEnd("0123456789".ToCharArray()) == columna) : celdas.ElementAt(cellIndex - 1);
+            if (cell == null)
+                return string.Empty;
             var value = cell.InnerText;
 
             if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
@@ -271,7 +275,9 @@ namespace Servicios.Fachada.Controllers.Sistema
                 var imagenesTotal = new List<ImagenStored>();
                 if (showTotals == 1)
                 {
-                    var imagenesTotales = DbContext.ImagenStored.FromSqlRaw("EXECUTE " + SP + " @textoBusqueda = {0}, @pageSize = {1}, @pageNumber = {2}, @tipoContenidoId = {3}", query, 100, 1, tipoContenidoId ?? string.Empty).ToList();
+                    var imagenesTotales = rating != 0
+                        ? DbContext.ImagenStored.FromSqlRaw("EXECUTE " + SP + " @textoBusqueda = {0}, @pageSize = {1}, @pageNumber = {2}, @UsuarioId = {3}, @Rating = {4}, @tipoContenidoId = {5}, @Categorias = {6}, @Subcategorias = {7}, @RedSocial = {8}, @Eventos = {9}", query, int.MaxValue, 1, ctxUsuario.UsuarioId, rating, tipoContenidoId ?? string.Empty, categorias ?? string.Empty, subcategorias ?? string.Empty, redSocial ?? string.Empty, eventos ?? string.Empty).ToList()
+                        : DbContext.ImagenStored.FromSqlRaw("EXECUTE " + SP + " @textoBusqueda = {0}, @pageSize = {1}, @pageNumber = {2}, @UsuarioId = {3}, @tipoContenidoId = {4}, @Categorias = {5}, @Subcategorias = {6}, @RedSocial = {7}, @Eventos = {8}", query, int.MaxValue, 1, ctxUsuario.UsuarioId, tipoContenidoId ?? string.Empty, categorias ?? string.Empty, subcategorias ?? string.Empty, redSocial ?? string.Empty, eventos ?? string.Empty).ToList();
                     foreach (var i in imagenesTotales)
                     {
                         i.UrlLow = imgURL + i.UrlLow;
@@ -330,7 +336,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                         next = pageNumber + 1;
                     }
                     double calc = (double)imagenesTotal.Count / pageSize;
-                    totalPages = (int)Math.Round(calc, MidpointRounding.AwayFromZero);
+                    totalPages = (int)Math.Ceiling(calc);
                 }
                 else
                 {
@@ -411,7 +417,9 @@ namespace Servicios.Fachada.Controllers.Sistema
                 var imagenesTotal = new List<ImagenStored>();
                 if (showTotals == 1)
                 {
-                    var imagenesTotales = DbContext.ImagenStored.FromSqlRaw("EXECUTE " + SP + " @textoBusqueda = {0}, @pageSize = {1}, @pageNumber = {2}, @tipoContenidoId = {3}", query, 100, 1, tipoContenidoId ?? string.Empty).ToList();
+                    var imagenesTotales = rating != 0
+                        ? DbContext.ImagenStored.FromSqlRaw("EXECUTE " + SP + " @textoBusqueda = {0}, @pageSize = {1}, @pageNumber = {2}, @UsuarioId = {3}, @Rating = {4}, @tipoContenidoId = {5}, @Categorias = {6}, @Subcategorias = {7}, @RedSocial = {8}, @Eventos = {9}", query, int.MaxValue, 1, ctxUsuario.UsuarioId, rating, tipoContenidoId ?? string.Empty, categorias ?? string.Empty, subcategorias ?? string.Empty, redSocial ?? string.Empty, eventos ?? string.Empty).ToList()
+                        : DbContext.ImagenStored.FromSqlRaw("EXECUTE " + SP + " @textoBusqueda = {0}, @pageSize = {1}, @pageNumber = {2}, @UsuarioId = {3}, @tipoContenidoId = {4}, @Categorias = {5}, @Subcategorias = {6}, @RedSocial = {7}, @Eventos = {8}", query, int.MaxValue, 1, ctxUsuario.UsuarioId, tipoContenidoId ?? string.Empty, categorias ?? string.Empty, subcategorias ?? string.Empty, redSocial ?? string.Empty, eventos ?? string.Empty).ToList();
                     foreach (var i in imagenesTotales)
                     {
                         i.UrlLow = imgURL + i.UrlLow;
@@ -470,7 +478,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                         next = pageNumber + 1;
                     }
                     double calc = (double)imagenesTotal.Count / pageSize;
-                    totalPages = (int)Math.Round(calc, MidpointRounding.AwayFromZero);
+                    totalPages = (int)Math.Ceiling(calc);
                 }
                 else
                 {
@@ -588,7 +596,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                 var ediciones = DbContext.DescargaPersonalizadaPorUsuario.Where(p => p.UsuarioId == usuario.UsuarioId).ToList();
 
                 var membresia = DbContext.MembresiaPorUsuario.Where(p => p.UsuarioId == usuario.UsuarioId).FirstOrDefault();
-                var logos = DbContext.LogotipoPorMembresia.Where(p => p.MembresiaId == membresia.MembresiaId).ToList();
+                var logos = membresia == null ? new List<LogotipoPorMembresia>() : DbContext.LogotipoPorMembresia.Where(p => p.MembresiaId == membresia.MembresiaId).ToList();
                 var logotipo = new List<LogotipoPorMembresia>();
                 var logoURL = _config.GetValue<string>("logoRestAPIUrl");
                 foreach (var item in logos)

@@ -219,7 +219,7 @@ namespace Servicios.Fachada.Controllers.Sistema
             }
             catch (Exception ex)
             {
-                return response.Error(ex.StackTrace);
+                return response.Error(ex.Message);
             }
         }
 
@@ -444,7 +444,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                 if (membresia == null)
                     return response.Error(this.localizacion["DatoNoEncontrado"]);
 
-                if (datos.TipoUsuarioId == 1)
+                if (membresiaPorUsuario.TipoUsuarioId == 1)
                 {
                     if (datos.NombreEmpresa == null)
                         return response.Error("Debes proporcionar un nombre de empresa");
@@ -473,16 +473,17 @@ namespace Servicios.Fachada.Controllers.Sistema
                 DbContext.SaveChanges();
 
                 var membresiasPersonas = DbContext.MembresiaPorUsuario.Include(p => p.Usuario).Where(p => p.MembresiaId == membresia.MembresiaId).Where(p => p.UsuarioId != datos.UsuarioId).ToList();
-                foreach (var membresiaPor in membresiasPersonas)
-                {
-                    var persona = DbContext.Persona.Where(p => p.PersonaId == membresiaPor.Usuario.PersonaId).FirstOrDefault();
-                    persona.NombreEmpresa = datos.NombreEmpresa;
-                    persona.GiroEmpresa = datos.GiroEmpresa;
-                    DbContext.Update(persona);
-                    DbContext.SaveChanges();
-                }
+                if (membresiaPorUsuario.TipoUsuarioId == 1)
+                    foreach (var membresiaPor in membresiasPersonas)
+                    {
+                        var persona = DbContext.Persona.Where(p => p.PersonaId == membresiaPor.Usuario.PersonaId).FirstOrDefault();
+                        persona.NombreEmpresa = datos.NombreEmpresa;
+                        persona.GiroEmpresa = datos.GiroEmpresa;
+                        DbContext.Update(persona);
+                        DbContext.SaveChanges();
+                    }
 
-                if (datos.TipoMembresiaId != membresia.TipoMembresiaId)
+                if (membresiaPorUsuario.TipoUsuarioId == 1 && datos.TipoMembresiaId != membresia.TipoMembresiaId)
                 {
                     membresia.TipoMembresiaIdAnterior = membresia.TipoMembresiaId;
                     membresia.TipoMembresiaId = datos.TipoMembresiaId;
@@ -595,7 +596,7 @@ namespace Servicios.Fachada.Controllers.Sistema
 
                 Usuario usuario = DbContext.Usuario.Find(usuarioToken.UsuarioId);
 
-                var membresiausuario = DbContext.MembresiaPorUsuario.Where(p => p.UsuarioId == usuario.UsuarioId).FirstOrDefault();
+                var membresiausuario = DbContext.MembresiaPorUsuario.Where(p => p.UsuarioId == usuarioToken.UsuarioId).FirstOrDefault();
 
                 if (usuario != null)
                 {
