@@ -95,7 +95,8 @@ namespace Servicios.Pruebas
             nueva.Ruta = "/nueva";
             nueva.Idioma.ForEach(p => { p.Nombre = "Pantalla nueva " + p.IdiomaId; p.Idioma = null; });
             e.Datos(HttpMethod.Post, "/api/pantalla", nueva);
-            Assert.Equal(2, c.PantallaPorIdioma.Count(p => p.Nombre.StartsWith("Pantalla nueva") && p.PantallaId == c.Pantalla.Single(q => q.Ruta == "/nueva").PantallaId));
+            var nuevaId = c.Pantalla.Single(p => p.Ruta == "/nueva").PantallaId;
+            Assert.Equal(new[] { "Pantalla nueva 1", "Pantalla nueva 2" }, c.PantallaPorIdioma.Where(p => p.PantallaId == nuevaId).OrderBy(p => p.IdiomaId).Select(p => p.Nombre));
         }
 
         [Fact]
