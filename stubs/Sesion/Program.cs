@@ -1,6 +1,6 @@
 // Stand-in for the sign-in service of the larger system, which opens the sessions: given an account, it opens a
 // session for that active user as the service's middleware expects and prints the token for the Authorization header.
-// Run it from 004_ServiciosFachada (it reads RCA.p12 and appsettings.json there): dotnet run --project ../stubs/Sesion -- <cuenta>
+// Run it from Servicios.Fachada (it reads RCA.p12 and appsettings.json there): dotnet run --project ../stubs/Sesion -- <cuenta>
 using System;
 using System.IO;
 using System.Linq;

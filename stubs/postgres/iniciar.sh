@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Stand-in for the program's SQL Server database: starts Debian's PostgreSQL 15 on 127.0.0.1:5432 (run as root),
-# creates the database named in 004_ServiciosFachada/appsettings.json if it is missing and loads esquema.sql and datos.sql.
+# creates the database named in Servicios.Fachada/appsettings.json if it is missing and loads esquema.sql and datos.sql.
 set -euo pipefail
 cd "$(dirname "$0")"
 pg_lsclusters -h | grep -q '^15 main' || pg_createcluster 15 main
