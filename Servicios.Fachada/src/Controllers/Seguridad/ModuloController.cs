@@ -144,14 +144,14 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                     submodulos.ForEach(submodulo =>
                     {
-                        SubmoduloPorIdioma submodulos1 = DbContext.SubmoduloPorIdioma.Where(p => p.SubmoduloId == submodulo.SubmoduloId && p.IdiomaId == ((short)response.Idioma)).FirstOrDefault();
+                        SubmoduloPorIdioma submoduloPorIdioma = DbContext.SubmoduloPorIdioma.Where(p => p.SubmoduloId == submodulo.SubmoduloId && p.IdiomaId == ((short)response.Idioma)).FirstOrDefault();
 
                         opcionesMenu.Add(new OpcionMenu()
                         {
                             TipoModulo = TipoModuloEnum.Submodulo,
                             TipoModuloNombre = localizacion[TipoModuloEnum.Submodulo.ToString("G")],
                             PantallaId = submodulo.SubmoduloId,
-                            Titulo = submodulos1 == null ? string.Empty : submodulos1.Nombre,
+                            Titulo = submoduloPorIdioma == null ? string.Empty : submoduloPorIdioma.Nombre,
                             Icono = submodulo.Icono,
                             PantallaInicio = false,
                             TipoIconoId = submodulo.TipoIconoId,
@@ -161,14 +161,14 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                     modulos.ForEach(moduloPantalla =>
                     {
-                        ModuloPorIdioma md = DbContext.ModuloPorIdioma.Where(p => p.ModuloId == moduloPantalla.ModuloId && p.IdiomaId == ((short)response.Idioma)).FirstOrDefault();
+                        ModuloPorIdioma moduloPorIdioma = DbContext.ModuloPorIdioma.Where(p => p.ModuloId == moduloPantalla.ModuloId && p.IdiomaId == ((short)response.Idioma)).FirstOrDefault();
 
                         opcionesMenu.Add(new OpcionMenu()
                         {
                             TipoModulo = TipoModuloEnum.Modulo,
                             TipoModuloNombre = localizacion[TipoModuloEnum.Modulo.ToString("G")],
                             PantallaId = moduloPantalla.ModuloId,
-                            Titulo = md == null ? string.Empty : md.Nombre,
+                            Titulo = moduloPorIdioma == null ? string.Empty : moduloPorIdioma.Nombre,
                             Icono = moduloPantalla.Icono,
                             TipoIconoId = moduloPantalla.TipoIconoId,
                             Orden = moduloPantalla.Orden
@@ -275,11 +275,11 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     // advances for every entry, including ones whose kind is not handled or whose
                     // row was not found, so the result can have gaps. For example, a screen, a
                     // missing submodule and a module get 1, 2 and 3, and 2 is simply skipped.
-                    saveModulo.Pantallas.ForEach(OpcionMenu =>
+                    saveModulo.Pantallas.ForEach(opcionMenu =>
                     {
-                        if(OpcionMenu.TipoModulo == TipoModuloEnum.Pantalla)
+                        if(opcionMenu.TipoModulo == TipoModuloEnum.Pantalla)
                         {
-                            Pantalla pantalla = DbContext.Pantalla.Find(OpcionMenu.PantallaId);
+                            Pantalla pantalla = DbContext.Pantalla.Find(opcionMenu.PantallaId);
                             if(pantalla != null)
                             {
                                 // A screen keeps two separate positions: OrdenInicio for the
@@ -295,20 +295,20 @@ namespace Servicios.Fachada.Controllers.Seguridad
                                     pantalla.OrdenModulo = orden;
                                 }
                             }
-                        }else if (OpcionMenu.TipoModulo == TipoModuloEnum.Submodulo)
+                        }else if (opcionMenu.TipoModulo == TipoModuloEnum.Submodulo)
                         {
-                            Submodulo submodulo = DbContext.Submodulo.Find(OpcionMenu.PantallaId);
+                            Submodulo submodulo = DbContext.Submodulo.Find(opcionMenu.PantallaId);
                             if(submodulo != null)
                             {
                                 submodulo.Orden = orden;
                             }
                             
-                        }else if (OpcionMenu.TipoModulo == TipoModuloEnum.Modulo)
+                        }else if (opcionMenu.TipoModulo == TipoModuloEnum.Modulo)
                         {
-                            Modulo mo = DbContext.Modulo.Find(OpcionMenu.PantallaId);
-                            if(mo != null)
+                            Modulo modulo = DbContext.Modulo.Find(opcionMenu.PantallaId);
+                            if(modulo != null)
                             {
-                                mo.Orden = orden;
+                                modulo.Orden = orden;
                             }
                         }
                         orden++;

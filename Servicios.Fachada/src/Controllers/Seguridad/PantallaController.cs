@@ -40,43 +40,43 @@ namespace Servicios.Fachada.Controllers.Seguridad
             try
             {
                 RequestAutentificacion.ProcesarPeticion(Request, response);
-                List<Pantalla> lr;
+                List<Pantalla> pantallas;
 
-                lr = DbContext.Pantalla
+                pantallas = DbContext.Pantalla
                     .Include(p => p.Modulo)
                     .Include(p => p.Submodulo)
                     .ToList();
                 // One query per screen plus up to two more for its module and submodule names;
                 // with 50 screens that can reach 150 lookups.
-                lr.ForEach(pantalla =>
+                pantallas.ForEach(pantalla =>
                 {
-                    PantallaPorIdioma p = DbContext.PantallaPorIdioma
+                    PantallaPorIdioma pantallaPorIdioma = DbContext.PantallaPorIdioma
                         .Where(p => p.IdiomaId == (short)response.Idioma && p.PantallaId == pantalla.PantallaId)
                         .FirstOrDefault();
                     // A screen with no name in the caller's language gets an empty name, so it
                     // sorts first in the list below.
-                    pantalla.Nombre = (p == null) ? string.Empty : p.Nombre;
+                    pantalla.Nombre = (pantallaPorIdioma == null) ? string.Empty : pantallaPorIdioma.Nombre;
                     if (pantalla.Modulo != null)
                     {
-                        ModuloPorIdioma m = DbContext.ModuloPorIdioma
+                        ModuloPorIdioma moduloPorIdioma = DbContext.ModuloPorIdioma
                             .Where(p => p.IdiomaId == (short)response.Idioma && p.ModuloId == pantalla.ModuloId)
                             .FirstOrDefault();
-                        pantalla.Modulo.Nombre = (m == null) ? string.Empty : m.Nombre;
+                        pantalla.Modulo.Nombre = (moduloPorIdioma == null) ? string.Empty : moduloPorIdioma.Nombre;
                     }
                     if (pantalla.Submodulo != null)
                     {
-                        SubmoduloPorIdioma sm = DbContext.SubmoduloPorIdioma
+                        SubmoduloPorIdioma submoduloPorIdioma = DbContext.SubmoduloPorIdioma
                             .Where(p => p.IdiomaId == (short)response.Idioma && p.SubmoduloId == pantalla.SubmoduloId)
                             .FirstOrDefault();
-                        pantalla.Submodulo.Nombre = (sm == null) ? string.Empty : sm.Nombre;
+                        pantalla.Submodulo.Nombre = (submoduloPorIdioma == null) ? string.Empty : submoduloPorIdioma.Nombre;
                     }
                 });
                 // Sorting happens after translation because Nombre is only filled in memory, not
                 // by the database query.
-                lr = lr.OrderBy(p => p.Nombre).ToList();
+                pantallas = pantallas.OrderBy(p => p.Nombre).ToList();
                 return response.Ok(string.Empty, new
                 {
-                    data = lr
+                    data = pantallas
                 });
             }
             catch (Exception ex)
@@ -112,7 +112,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     pantalla.Idioma = new List<PantallaPorIdioma>();
                     idiomas.ForEach(idioma =>
                     {
-                        var pi =
+                        var pantallaPorIdioma =
                          DbContext.PantallaPorIdioma
                             .Include(p => p.Idioma)
                             .Where(p => p.PantallaId == pantalla.PantallaId && p.IdiomaId == idioma.IdiomaId)
@@ -121,7 +121,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                         // Languages without a stored name still get an unsaved row
                         // (PantallaPorIdiomaId 0), so the client shows one entry per active
                         // language and saving later inserts it.
-                        if (pi == null)
+                        if (pantallaPorIdioma == null)
                         {
                             pantalla.Idioma.Add(
                                  new PantallaPorIdioma
@@ -134,7 +134,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                         }
                         else
                         {
-                            pantalla.Idioma.Add(pi);
+                            pantalla.Idioma.Add(pantallaPorIdioma);
                         }
                     });
                 }
@@ -155,10 +155,10 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     ToList();
                 modulos.ForEach(modulo =>
                 {
-                    ModuloPorIdioma ml = DbContext.ModuloPorIdioma
+                    ModuloPorIdioma moduloPorIdioma = DbContext.ModuloPorIdioma
                         .Where(p => p.IdiomaId == (short)response.Idioma && p.ModuloId == modulo.ModuloId)
                         .FirstOrDefault();
-                    modulo.Nombre = (ml == null) ? string.Empty : ml.Nombre;
+                    modulo.Nombre = (moduloPorIdioma == null) ? string.Empty : moduloPorIdioma.Nombre;
                 });
                 modulos = modulos.OrderBy(p => p.Nombre).ToList();
                 List<Servicios.Entidad.Submodulo> submodulos = DbContext.Submodulo
@@ -166,10 +166,10 @@ namespace Servicios.Fachada.Controllers.Seguridad
                         ToList();
                 submodulos.ForEach(submodulo =>
                 {
-                    SubmoduloPorIdioma sml = DbContext.SubmoduloPorIdioma
+                    SubmoduloPorIdioma submoduloPorIdioma = DbContext.SubmoduloPorIdioma
                         .Where(p => p.IdiomaId == (short)response.Idioma && p.SubmoduloId == submodulo.SubmoduloId)
                         .FirstOrDefault();
-                    submodulo.Nombre = (sml == null) ? string.Empty : sml.Nombre;
+                    submodulo.Nombre = (submoduloPorIdioma == null) ? string.Empty : submoduloPorIdioma.Nombre;
                 });
                 submodulos = submodulos.OrderBy(p => p.Nombre).ToList();
                 return response.Ok(string.Empty, new

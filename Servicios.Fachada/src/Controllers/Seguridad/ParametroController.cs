@@ -75,7 +75,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
             }
         }
         [HttpPost]
-        public ActionResult<Response> SavePametro([FromBody]RequestInterface request)
+        public ActionResult<Response> SaveParametro([FromBody]RequestInterface request)
         {
             try
             {

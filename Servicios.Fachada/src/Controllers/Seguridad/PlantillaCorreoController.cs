@@ -105,15 +105,15 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 {
                     RequestAutentificacion.ProcesarPeticion(Request, response);
 
-                    PlantillaCorreo plantillCorreo = request.GetData<PlantillaCorreo>(response.Encriptacion);
+                    PlantillaCorreo plantillaCorreo = request.GetData<PlantillaCorreo>(response.Encriptacion);
 
                     //Validaciones
                     Servicios.Dominio.ValidarPlantillaCorreo validacion = new Servicios.Dominio.ValidarPlantillaCorreo();
-                    validacion.ValidarEntidad(plantillCorreo, DbContext.PlantillaCorreo);
+                    validacion.ValidarEntidad(plantillaCorreo, DbContext.PlantillaCorreo);
 
-                    if (plantillCorreo.PlantillaCorreoId > 0)
+                    if (plantillaCorreo.PlantillaCorreoId > 0)
                     {
-                        DbContext.PlantillaCorreo.Update(plantillCorreo);
+                        DbContext.PlantillaCorreo.Update(plantillaCorreo);
                     }
                     else {
                         tran.Rollback();
@@ -122,7 +122,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                     DbContext.SaveChanges();
 
-                    plantillCorreo.Idioma.ForEach(plantillaIdioma => {
+                    plantillaCorreo.Idioma.ForEach(plantillaIdioma => {
                         if (plantillaIdioma.PlantillaCorreoPorIdiomaId > 0)
                         {
                             DbContext.PlantillaCorreoPorIdioma.Update(plantillaIdioma);

@@ -43,13 +43,13 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 RequestAutentificacion.ProcesarPeticion(Request, response);
 
                 // Obtener los submodulos.
-                var submodulo = DbContext.Submodulo
+                var submodulos = DbContext.Submodulo
                     .Include(p => p.Modulo)
                     .ToList();
 
                 // One query per submodule for its own name and another for its module name, so the
                 // list costs two extra round trips per row.
-                submodulo.ForEach(submodulo =>
+                submodulos.ForEach(submodulo =>
                 {
                     var submoduloIdioma = DbContext.SubmoduloPorIdioma
                         .Where(p => p.IdiomaId == (short)response.Idioma && p.SubmoduloId == submodulo.SubmoduloId)
@@ -69,11 +69,11 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 });
                 // Sorting has to wait until the translated names are filled in, since Nombre is
                 // only set inside the loop above.
-                submodulo = submodulo.OrderBy(p => p.Nombre).ToList();
+                submodulos = submodulos.OrderBy(p => p.Nombre).ToList();
 
                 return response.Ok(string.Empty, new
                 {
-                    submodulo = submodulo
+                    submodulo = submodulos
                 });
             }
             catch (Exception e)
@@ -97,7 +97,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 Submodulo submodulo = new Submodulo();
 
                 // Idiomas activos
-                var idioma = DbContext.Idioma.Where(p => p.Activo).OrderByDescending(p => p.Defecto).ThenBy(p => p.Nombre).ToList();
+                var idiomas = DbContext.Idioma.Where(p => p.Activo).OrderByDescending(p => p.Defecto).ThenBy(p => p.Nombre).ToList();
 
                 // Lista de módulos a cargar.
                 List<Modulo> modulos;
@@ -146,15 +146,15 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     // One entry per active language, default language first, so the client always
                     // gets a slot for every language even where no translation is stored yet.
                     submodulo.Idioma = new List<SubmoduloPorIdioma>();
-                    idioma.ForEach(idioma =>
+                    idiomas.ForEach(idioma =>
                     {
-                        var wl = DbContext.SubmoduloPorIdioma
+                        var submoduloPorIdioma = DbContext.SubmoduloPorIdioma
                         .Where(p => p.SubmoduloId == submodulo.SubmoduloId && p.IdiomaId == idioma.IdiomaId)
                         .Include(p => p.Idioma)
                         .FirstOrDefault();
                         // A missing translation becomes an unsaved placeholder with no
                         // SubmoduloPorIdiomaId, which SaveSubmodulo later treats as an insert.
-                        if (wl == null)
+                        if (submoduloPorIdioma == null)
                         {
                             submodulo.Idioma.Add(new SubmoduloPorIdioma
                             {
@@ -164,7 +164,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                             });
                         }
                         else
-                            submodulo.Idioma.Add(wl);
+                            submodulo.Idioma.Add(submoduloPorIdioma);
 
                     });
                 }
@@ -174,7 +174,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     // language.
                     submodulo.Activo = true;
                     submodulo.Idioma = new List<SubmoduloPorIdioma>();
-                    idioma.ForEach(idioma =>
+                    idiomas.ForEach(idioma =>
                     {
                         submodulo.Idioma.Add(new SubmoduloPorIdioma
                         {
@@ -190,10 +190,10 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                 modulos.ForEach(modulo =>
                 {
-                    var mi = DbContext.ModuloPorIdioma
+                    var moduloPorIdioma = DbContext.ModuloPorIdioma
                     .Where(p => p.IdiomaId == (short)response.Idioma && p.ModuloId == modulo.ModuloId)
                     .FirstOrDefault();
-                    modulo.Nombre = mi == null ? string.Empty : mi.Nombre;
+                    modulo.Nombre = moduloPorIdioma == null ? string.Empty : moduloPorIdioma.Nombre;
                 });
                 modulos = modulos.OrderBy(p => p.Nombre).ToList();
 
@@ -201,7 +201,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 // as a nested object; the other members are serialized by the framework.
                 return response.Ok(string.Empty, new
                 {
-                    idiomas = idioma,
+                    idiomas = idiomas,
                     submodulo = JsonConvert.SerializeObject(submodulo, response.opciones),
                     opcionesMenu = opcionesMenu.OrderBy(p => p.Orden).ThenBy(p => p.Titulo).ToList(),
                     tipoIcono = DbContext.TipoIcono.Where(p => p.Activo).ToList(),
@@ -250,12 +250,12 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     // Position in the submitted list sets the order, counting from 1. Orden also
                     // goes up for entries that are not screens, so a list of screen, group, screen
                     // gives orders 1 and 3.
-                    saveSubmodulo.Pantallas.ForEach(OpcionMenu =>
+                    saveSubmodulo.Pantallas.ForEach(opcionMenu =>
                         {
-                            if (OpcionMenu.TipoModulo == TipoModuloEnum.Pantalla)
+                            if (opcionMenu.TipoModulo == TipoModuloEnum.Pantalla)
                             {
                                 // Actualizar la pantalla.
-                                Pantalla pantalla = DbContext.Pantalla.Find(OpcionMenu.PantallaId);
+                                Pantalla pantalla = DbContext.Pantalla.Find(opcionMenu.PantallaId);
                                 if (pantalla != null)
                                 {
                                     pantalla.OrdenModulo = orden;

@@ -40,14 +40,14 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                 // The view holds one row per type and language; filtering by the request language
                 // gives one row per type.
-                var tipoUsuario = DbContext.TipoUsuarioView
+                var tiposUsuario = DbContext.TipoUsuarioView
                     .Where(p => p.IdiomaId == (short)response.Idioma)
                     .ToList();
 
 
                 return response.Ok(string.Empty, new
                 {
-                    tipousuario = tipoUsuario
+                    tipousuario = tiposUsuario
                 });
             }
             catch (Exception e)
@@ -76,17 +76,17 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 tipoUsuario.Idioma = new List<TipoUsuarioPorIdioma>();
 
                 // Idiomas activos
-                var idioma = DbContext.Idioma.Where(p => p.Activo).ToList();
+                var idiomas = DbContext.Idioma.Where(p => p.Activo).ToList();
 
-                idioma.ForEach(idioma =>
+                idiomas.ForEach(idioma =>
                 {
-                    var wl = DbContext.TipoUsuarioPorIdioma
+                    var tipoUsuarioPorIdioma = DbContext.TipoUsuarioPorIdioma
                     .Where(p => p.TipoUsuarioId == tipoUsuarioId && p.IdiomaId == idioma.IdiomaId)
                     .Include(p => p.Idioma)
                     .FirstOrDefault();
                     // A missing translation becomes an unsaved placeholder that SaveTipoUsuario
                     // inserts because its id is zero.
-                    if (wl == null)
+                    if (tipoUsuarioPorIdioma == null)
                     {
                         tipoUsuario.Idioma.Add(new TipoUsuarioPorIdioma
                         {
@@ -96,14 +96,14 @@ namespace Servicios.Fachada.Controllers.Seguridad
                         });
                     }
                     else
-                        tipoUsuario.Idioma.Add(wl);
+                        tipoUsuario.Idioma.Add(tipoUsuarioPorIdioma);
 
                 });
 
                 return response.Ok(string.Empty, new
                 {
                     tipousuario = JsonConvert.SerializeObject(tipoUsuario, response.opciones),
-                    idiomas = idioma,
+                    idiomas = idiomas,
                 });
             }
             catch (Exception e)
@@ -121,14 +121,14 @@ namespace Servicios.Fachada.Controllers.Seguridad
                 {
                     RequestAutentificacion.ProcesarPeticion(Request, response);
 
-                    TipoUsuario tiposUsuario = request.GetData<TipoUsuario>(response.Encriptacion);
-                    new ValidarTipoUsuario().ValidarEntidad(tiposUsuario);
+                    TipoUsuario tipoUsuario = request.GetData<TipoUsuario>(response.Encriptacion);
+                    new ValidarTipoUsuario().ValidarEntidad(tipoUsuario);
 
                     // Only existing user types can be saved; id zero or below returns
                     // DatoNoEncontrado before anything is written.
-                    if (tiposUsuario.TipoUsuarioId > 0)
+                    if (tipoUsuario.TipoUsuarioId > 0)
                     {
-                        DbContext.TipoUsuario.Update(tiposUsuario);
+                        DbContext.TipoUsuario.Update(tipoUsuario);
                     }
                     else
                     {
@@ -142,7 +142,7 @@ namespace Servicios.Fachada.Controllers.Seguridad
 
                     // TipoUsuarioId on each translation is not copied from the parent here, so the
                     // client must send it filled in. Detalle already sets it on placeholders.
-                    tiposUsuario.Idioma.ForEach(tipoUsuarioIdioma =>
+                    tipoUsuario.Idioma.ForEach(tipoUsuarioIdioma =>
                     {
                         if (tipoUsuarioIdioma.TipoUsuarioPorIdiomaId > 0)
                         {

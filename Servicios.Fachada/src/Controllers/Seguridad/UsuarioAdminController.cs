@@ -51,12 +51,12 @@ namespace Servicios.Fachada.Controllers.Seguridad
             }
         }
 
-        // GET: api/UsuarioAdmin/codigo/{moduloId}
+        // GET: api/UsuarioAdmin/codigo/{codigo}
         [HttpGet]
-        [Route("codigo/{moduloId}")]
-        public ActionResult<Response> DetalleCodigo(short moduloId)
+        [Route("codigo/{codigo}")]
+        public ActionResult<Response> DetalleCodigo(short codigo)
         {
-            switch (moduloId)
+            switch (codigo)
             {
                 case 200:
                     return response.Ok("Información recibida con exito", null);
@@ -93,9 +93,9 @@ namespace Servicios.Fachada.Controllers.Seguridad
                     usuario.Activo = true;
                 }
                 var membresiaPorUsuario = DbContext.MembresiaPorUsuario.Where(p => p.UsuarioId == usuarioId).FirstOrDefault();
-                var tipoUsuario = DbContext.TipoUsuarioView.Where(p => p.Activo && p.IdiomaId == (short)response.Idioma).OrderBy(p => p.Nombre).ToList();
+                var tiposUsuario = DbContext.TipoUsuarioView.Where(p => p.Activo && p.IdiomaId == (short)response.Idioma).OrderBy(p => p.Nombre).ToList();
                 usuario.Password = String.Empty;
-                return response.Ok("", new VModel3<Usuario, List<TipoUsuarioView>, MembresiaPorUsuario>(usuario, tipoUsuario, membresiaPorUsuario));
+                return response.Ok("", new VModel3<Usuario, List<TipoUsuarioView>, MembresiaPorUsuario>(usuario, tiposUsuario, membresiaPorUsuario));
             }
             catch (Exception e)
             {
@@ -215,11 +215,11 @@ namespace Servicios.Fachada.Controllers.Seguridad
                             DbContext.SaveChanges();
                         }
                         var plantilla = DbContext.PlantillaCorreoView.Where(p => p.Clave == "UsuarioRegistrado" && p.IdiomaId == nuevoUsuario.IdiomaId).FirstOrDefault();
-                        var contenidoHTLM = plantilla.HTML;
+                        var contenidoHTML = plantilla.HTML;
 
                         var URL = DbContext.Parametro.Where(p => p.Clave == "URLSistema").FirstOrDefault().Valor;
-                        contenidoHTLM = contenidoHTLM.Replace("{Nombre}", nuevoUsuario.Persona.Nombres).Replace("{Correo}", nuevoUsuario.Cuenta).Replace("{Password}", password).Replace("{URL}", URL);
-                        var correoEnviado = HelperCorreo.EnviarCorreoElectronico(nuevoUsuario.Cuenta, plantilla.Asunto, contenidoHTLM);
+                        contenidoHTML = contenidoHTML.Replace("{Nombre}", nuevoUsuario.Persona.Nombres).Replace("{Correo}", nuevoUsuario.Cuenta).Replace("{Password}", password).Replace("{URL}", URL);
+                        var correoEnviado = HelperCorreo.EnviarCorreoElectronico(nuevoUsuario.Cuenta, plantilla.Asunto, contenidoHTML);
                         if (!correoEnviado)
                         {
                             return response.Error(localizacion["ErrorCorreo"]);
@@ -279,15 +279,15 @@ namespace Servicios.Fachada.Controllers.Seguridad
             try
             {
                 RequestAutentificacion.ProcesarPeticion(Request, response);
-                var varicacion = request.GetData<UsuarioAdmin>(response.Encriptacion);
+                var enmascarar = request.GetData<UsuarioAdmin>(response.Encriptacion);
                 var usuarioToken = RequestAutentificacion.GetUsuarioPeticion(Request.Headers);
-                var usuarioEmascarado = DbContext.Usuario.Where(p => p.Activo && p.UsuarioId == varicacion.UsuarioId).FirstOrDefault();
+                var usuarioEnmascarado = DbContext.Usuario.Where(p => p.Activo && p.UsuarioId == enmascarar.UsuarioId).FirstOrDefault();
                 var usuario = DbContext.Usuario.Where(p => p.Activo && p.UsuarioId == usuarioToken.UsuarioId).FirstOrDefault();
-                if (usuario == null || usuarioEmascarado == null)
+                if (usuario == null || usuarioEnmascarado == null)
                 {
                     return response.Error(localizacion["DatoNoEncontrado"]);
                 }
-                usuario.UsuarioEnmascaradoId = usuarioEmascarado.UsuarioId;
+                usuario.UsuarioEnmascaradoId = usuarioEnmascarado.UsuarioId;
                 DbContext.Usuario.Update(usuario);
                 DbContext.SaveChanges();
                 return response.Ok("", null);

@@ -90,14 +90,14 @@ namespace Servicios.Fachada.Controllers.Sistema
                         DbContext.Add(obj);
                         DbContext.SaveChanges();
 
-                        var suggeridas = dataImagen.Sugerencias.Split("|");
+                        var sugeridas = dataImagen.Sugerencias.Split("|");
                         var index = 1;
-                        foreach (var suce in suggeridas)
+                        foreach (var sugerida in sugeridas)
                         {
                             Servicios.Entidad.SugerenciaPorImagen sugerencia = new Servicios.Entidad.SugerenciaPorImagen();
                             sugerencia.ImagenId = obj.ImagenId;
                             sugerencia.Titulo = "Opción " + index;
-                            sugerencia.Sugerencia = suce;
+                            sugerencia.Sugerencia = sugerida;
                             DbContext.Add(sugerencia);
                             DbContext.SaveChanges();
                             index = index + 1;
@@ -114,14 +114,14 @@ namespace Servicios.Fachada.Controllers.Sistema
                                     var dato = tiposImagen.Where(p => p.TipoImagenId == 1).FirstOrDefault();
                                     if (dato != null)
                                     {
-                                        Servicios.Entidad.RedSocialPorImagen socialred1 = new Servicios.Entidad.RedSocialPorImagen();
-                                        socialred1.ImagenId = obj.ImagenId;
-                                        socialred1.RedSocialId = int.Parse(red);
-                                        socialred1.TipoImagenId = 1;
-                                        socialred1.Alto = dato.Alto;
-                                        socialred1.Ancho = dato.Ancho;
-                                        socialred1.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
-                                        DbContext.Add(socialred1);
+                                        Servicios.Entidad.RedSocialPorImagen redSocialPorImagen = new Servicios.Entidad.RedSocialPorImagen();
+                                        redSocialPorImagen.ImagenId = obj.ImagenId;
+                                        redSocialPorImagen.RedSocialId = int.Parse(red);
+                                        redSocialPorImagen.TipoImagenId = 1;
+                                        redSocialPorImagen.Alto = dato.Alto;
+                                        redSocialPorImagen.Ancho = dato.Ancho;
+                                        redSocialPorImagen.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
+                                        DbContext.Add(redSocialPorImagen);
                                         DbContext.SaveChanges();
                                     }
                                 }
@@ -130,14 +130,14 @@ namespace Servicios.Fachada.Controllers.Sistema
                                     var dato = tiposImagen.Where(p => p.TipoImagenId == 2).FirstOrDefault();
                                     if (dato != null)
                                     {
-                                        Servicios.Entidad.RedSocialPorImagen socialred2 = new Servicios.Entidad.RedSocialPorImagen();
-                                        socialred2.ImagenId = obj.ImagenId;
-                                        socialred2.RedSocialId = int.Parse(red);
-                                        socialred2.TipoImagenId = 2;
-                                        socialred2.Alto = dato.Alto;
-                                        socialred2.Ancho = dato.Ancho;
-                                        socialred2.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
-                                        DbContext.Add(socialred2);
+                                        Servicios.Entidad.RedSocialPorImagen redSocialPorImagen = new Servicios.Entidad.RedSocialPorImagen();
+                                        redSocialPorImagen.ImagenId = obj.ImagenId;
+                                        redSocialPorImagen.RedSocialId = int.Parse(red);
+                                        redSocialPorImagen.TipoImagenId = 2;
+                                        redSocialPorImagen.Alto = dato.Alto;
+                                        redSocialPorImagen.Ancho = dato.Ancho;
+                                        redSocialPorImagen.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
+                                        DbContext.Add(redSocialPorImagen);
                                         DbContext.SaveChanges();
                                     }
                                 }
@@ -146,30 +146,30 @@ namespace Servicios.Fachada.Controllers.Sistema
                                     var dato = tiposImagen.Where(p => p.TipoImagenId == 3).FirstOrDefault();
                                     if (dato != null)
                                     {
-                                        Servicios.Entidad.RedSocialPorImagen socialred3 = new Servicios.Entidad.RedSocialPorImagen();
-                                        socialred3.ImagenId = obj.ImagenId;
-                                        socialred3.RedSocialId = int.Parse(red);
-                                        socialred3.TipoImagenId = 3;
-                                        socialred3.Alto = dato.Alto;
-                                        socialred3.Ancho = dato.Ancho;
-                                        socialred3.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
-                                        DbContext.Add(socialred3);
+                                        Servicios.Entidad.RedSocialPorImagen redSocialPorImagen = new Servicios.Entidad.RedSocialPorImagen();
+                                        redSocialPorImagen.ImagenId = obj.ImagenId;
+                                        redSocialPorImagen.RedSocialId = int.Parse(red);
+                                        redSocialPorImagen.TipoImagenId = 3;
+                                        redSocialPorImagen.Alto = dato.Alto;
+                                        redSocialPorImagen.Ancho = dato.Ancho;
+                                        redSocialPorImagen.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
+                                        DbContext.Add(redSocialPorImagen);
                                         DbContext.SaveChanges();
                                     }
                                 }
                                 if (dataImagen.ImagenHorizontal == 1)
                                 {
-                                    var datoo = tiposImagen.Where(p => p.TipoImagenId == 4).FirstOrDefault();
-                                    if (datoo != null)
+                                    var dato = tiposImagen.Where(p => p.TipoImagenId == 4).FirstOrDefault();
+                                    if (dato != null)
                                     {
-                                        Servicios.Entidad.RedSocialPorImagen socialred4 = new Servicios.Entidad.RedSocialPorImagen();
-                                        socialred4.ImagenId = obj.ImagenId;
-                                        socialred4.RedSocialId = int.Parse(red);
-                                        socialred4.TipoImagenId = 4;
-                                        socialred4.Alto = datoo.Alto;
-                                        socialred4.Ancho = datoo.Ancho;
-                                        socialred4.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
-                                        DbContext.Add(socialred4);
+                                        Servicios.Entidad.RedSocialPorImagen redSocialPorImagen = new Servicios.Entidad.RedSocialPorImagen();
+                                        redSocialPorImagen.ImagenId = obj.ImagenId;
+                                        redSocialPorImagen.RedSocialId = int.Parse(red);
+                                        redSocialPorImagen.TipoImagenId = 4;
+                                        redSocialPorImagen.Alto = dato.Alto;
+                                        redSocialPorImagen.Ancho = dato.Ancho;
+                                        redSocialPorImagen.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
+                                        DbContext.Add(redSocialPorImagen);
                                         DbContext.SaveChanges();
                                     }
                                 }
@@ -179,8 +179,8 @@ namespace Servicios.Fachada.Controllers.Sistema
                         var eventos = dataImagen.Eventos.Split("|");
                         foreach (var evento in eventos)
                         {
-                            var eventos1 = DbContext.Evento.Find(int.Parse(evento));
-                            if (eventos1 != null)
+                            var eventoEncontrado = DbContext.Evento.Find(int.Parse(evento));
+                            if (eventoEncontrado != null)
                             {
                                 Servicios.Entidad.EventoPorImagen eventoImagen = new Servicios.Entidad.EventoPorImagen();
                                 eventoImagen.ImagenId = obj.ImagenId;
@@ -566,7 +566,7 @@ namespace Servicios.Fachada.Controllers.Sistema
 
         [HttpGet]
         [Route("token")]
-        public ActionResult<Response> ObtenertokenUsuario()
+        public ActionResult<Response> ObtenerTokenUsuario()
         {
             try
             {
@@ -585,7 +585,7 @@ namespace Servicios.Fachada.Controllers.Sistema
 
         [HttpGet]
         [Route("usuario")]
-        public ActionResult<Response> getUsuario()
+        public ActionResult<Response> GetUsuario()
         {
             try
             {

@@ -58,9 +58,9 @@ namespace Servicios.Fachada.Controllers.Sistema
                 int usuarioId = DbContext.Usuario.Where(p => p.UsuarioId == usuarioToken.UsuarioId).Select(p => p.UsuarioEnmascaradoId == null ? p.UsuarioId : p.UsuarioEnmascaradoId ?? 0).FirstOrDefault();
 
                 var perfiles = DbContext.PerfilPorUsuario.Include(p => p.Perfil).Where(p => p.UsuarioId == usuarioId && p.Perfil.Activo).Select(p => p.PerfilId).ToList();
-                var s = DbContext.PermisoPorPerfil.Where(p => perfiles.Contains(p.PerfilId)).Select(p => p.PermisoPorPantallaId).Distinct().ToList();
-                var usuario = GetDatosUsuario(usuarioToken.UsuarioId, usuarioToken.Token, s);
-                var x = new { listapermisos = s, usuario = usuario };
+                var permisos = DbContext.PermisoPorPerfil.Where(p => perfiles.Contains(p.PerfilId)).Select(p => p.PermisoPorPantallaId).Distinct().ToList();
+                var usuario = GetDatosUsuario(usuarioToken.UsuarioId, usuarioToken.Token, permisos);
+                var x = new { listapermisos = permisos, usuario = usuario };
                 return response.Ok("", x);
             }
             catch (Exception ex)
@@ -92,29 +92,29 @@ namespace Servicios.Fachada.Controllers.Sistema
                 List<UsuarioDTO> listaUsuarios = new List<UsuarioDTO>();
                 var valorApi = _config.GetValue<string>("logoRestAPIUrl");
                 string token = Request.Headers["Authorization"];
-                string token2 = new string(token.Reverse().ToArray());
+                string tokenInvertido = new string(token.Reverse().ToArray());
 
 
 
                 membresias.ForEach(membresiaPor =>
                 {
-                    var usuario2 = DbContext.Usuario.Include(p => p.Persona).Where(p => p.UsuarioId == membresiaPor.UsuarioId).FirstOrDefault();
+                    var usuarioMiembro = DbContext.Usuario.Include(p => p.Persona).Where(p => p.UsuarioId == membresiaPor.UsuarioId).FirstOrDefault();
 
                     UsuarioDTO usuarioDTO = new UsuarioDTO();
-                    usuarioDTO.UsuarioId = usuario2.UsuarioId;
-                    usuarioDTO.PersonaId = usuario2.PersonaId;
-                    usuarioDTO.Cuenta = usuario2.Cuenta;
-                    usuarioDTO.Nombres = usuario2.Persona.Nombres;
-                    usuarioDTO.Apellidos = usuario2.Persona.Apellidos;
-                    if (usuario2.Persona.Avatar != null)
+                    usuarioDTO.UsuarioId = usuarioMiembro.UsuarioId;
+                    usuarioDTO.PersonaId = usuarioMiembro.PersonaId;
+                    usuarioDTO.Cuenta = usuarioMiembro.Cuenta;
+                    usuarioDTO.Nombres = usuarioMiembro.Persona.Nombres;
+                    usuarioDTO.Apellidos = usuarioMiembro.Persona.Apellidos;
+                    if (usuarioMiembro.Persona.Avatar != null)
                     {
-                        usuarioDTO.Avatar = valorApi + usuario2.Persona.Avatar + "?st=" + token2;
+                        usuarioDTO.Avatar = valorApi + usuarioMiembro.Persona.Avatar + "?st=" + tokenInvertido;
                     }
 
-                    usuarioDTO.Telefono = usuario2.Persona.Telefono;
-                    usuarioDTO.NombreEmpresa = usuario2.Persona.NombreEmpresa;
-                    usuarioDTO.NoContratoMelvetix = usuario2.Persona.NoContratoMelvetix;
-                    usuarioDTO.GiroEmpresa = usuario2.Persona.GiroEmpresa;
+                    usuarioDTO.Telefono = usuarioMiembro.Persona.Telefono;
+                    usuarioDTO.NombreEmpresa = usuarioMiembro.Persona.NombreEmpresa;
+                    usuarioDTO.NoContratoMelvetix = usuarioMiembro.Persona.NoContratoMelvetix;
+                    usuarioDTO.GiroEmpresa = usuarioMiembro.Persona.GiroEmpresa;
                     usuarioDTO.MembresiaPorUsuarioId = membresiaPor.MembresiaPorUsuarioId;
                     usuarioDTO.TipoUsuarioId = membresiaPor.TipoUsuarioId;
                     usuarioDTO.MembresiaId = membresia.MembresiaId;
@@ -124,7 +124,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                     usuarioDTO.SolicitudCambio = membresia.SolicitudCambio;
                     usuarioDTO.FechaSolicitudCambio = membresia.FechaSolicitudCambio;
                     usuarioDTO.FechaActivo = membresia.FechaActivo;
-                    usuarioDTO.Activo = usuario2.Activo;
+                    usuarioDTO.Activo = usuarioMiembro.Activo;
 
                     listaUsuarios.Add(usuarioDTO);
                 });
@@ -160,11 +160,11 @@ namespace Servicios.Fachada.Controllers.Sistema
                 var logotipos = new List<LogotipoPorMembresia>();
                 var valorApi = _config.GetValue<string>("logoRestAPIUrl");
                 string token = Request.Headers["Authorization"];
-                string token2 = new string(token.Reverse().ToArray());
-                foreach (var lg in logos)
+                string tokenInvertido = new string(token.Reverse().ToArray());
+                foreach (var logo in logos)
                 {
-                    lg.URL = valorApi + lg.URL + "?st=" + token2;
-                    logotipos.Add(lg);
+                    logo.URL = valorApi + logo.URL + "?st=" + tokenInvertido;
+                    logotipos.Add(logo);
                 }
 
                 if (membresiaPorUsuario.TipoUsuarioId == 1)
@@ -195,7 +195,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                 usuarioDTO.EdicionPostRestAPIURL = URL;
                 if (usuario.Persona.Avatar != null)
                 {
-                    usuarioDTO.Avatar = valorApi + usuario.Persona.Avatar + "?st=" + token2;
+                    usuarioDTO.Avatar = valorApi + usuario.Persona.Avatar + "?st=" + tokenInvertido;
                 }
 
                 usuarioDTO.Telefono = usuario.Persona.Telefono;
