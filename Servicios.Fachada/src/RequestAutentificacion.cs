@@ -24,8 +24,7 @@ namespace Servicios.Fachada
 
         public static EstatusRespuestaEnum ValidarAutorizacion(HttpRequest request)
         {
-            var header = request.Headers[headerContentType];
-            header = request.Headers[headerAutentificacion];
+            var header = request.Headers[headerAutentificacion];
             if (header.Count == 0)
                 return EstatusRespuestaEnum.UNAUTHORIZED;
 

@@ -52,7 +52,6 @@ namespace Servicios.Fachada
                     return await Task.FromResult(new ProviderCultureResult(lenguaje, lenguaje));
                 }));
             });
-            services.AddControllers();
             Servicios.Dominio.HelperCorreo.Configuracion = Configuration.GetSection("Correo");
         }
 

@@ -86,7 +86,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                         obj.UrlHigh = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
                         obj.UrlLow = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
                         obj.UrlMid = "?page=1&query=" + dataImagen.PalabrasClave.Replace("|", ",") + "&client_id=YOUR_UNSPLASH_ACCESS_KEY&per_page=1&lang=es";
-                        obj.Estatus = dataImagen.Estatus == 1 ? true : false;
+                        obj.Estatus = dataImagen.Estatus == 1;
                         DbContext.Add(obj);
                         DbContext.SaveChanges();
 
@@ -805,7 +805,6 @@ namespace Servicios.Fachada.Controllers.Sistema
                     RequestAutentificacion.ProcesarPeticion(Request, this.response);
                     var descarga = request.GetData<Entidad.DescargaPersonalizadaPorUsuario>(this.response.Encriptacion);
                     var usuario = RequestAutentificacion.GetUsuarioPeticion(this.Request.Headers);
-                    var imagenId = descarga.ImagenId;
                     if (descarga.URL == null)
                     {
                         this.Response.StatusCode = 400;

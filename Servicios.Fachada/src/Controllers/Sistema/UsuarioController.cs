@@ -60,8 +60,7 @@ namespace Servicios.Fachada.Controllers.Sistema
                 var perfiles = DbContext.PerfilPorUsuario.Include(p => p.Perfil).Where(p => p.UsuarioId == usuarioId && p.Perfil.Activo).Select(p => p.PerfilId).ToList();
                 var permisos = DbContext.PermisoPorPerfil.Where(p => perfiles.Contains(p.PerfilId)).Select(p => p.PermisoPorPantallaId).Distinct().ToList();
                 var usuario = GetDatosUsuario(usuarioToken.UsuarioId, usuarioToken.Token, permisos);
-                var x = new { listapermisos = permisos, usuario = usuario };
-                return response.Ok("", x);
+                return response.Ok("", new { listapermisos = permisos, usuario = usuario });
             }
             catch (Exception ex)
             {
@@ -180,9 +179,6 @@ namespace Servicios.Fachada.Controllers.Sistema
                     }
                 }
 
-                var nombreempresa = usuario.Persona.NombreEmpresa;
-                var giroempresa = usuario.Persona.GiroEmpresa;
-
 
                 var URL = _config.GetValue<string>("edicionLogoAPI");
 
@@ -199,9 +195,9 @@ namespace Servicios.Fachada.Controllers.Sistema
                 }
 
                 usuarioDTO.Telefono = usuario.Persona.Telefono;
-                usuarioDTO.NombreEmpresa = nombreempresa;
+                usuarioDTO.NombreEmpresa = usuario.Persona.NombreEmpresa;
                 usuarioDTO.NoContratoMelvetix = membresia.Codigo;
-                usuarioDTO.GiroEmpresa = giroempresa;
+                usuarioDTO.GiroEmpresa = usuario.Persona.GiroEmpresa;
                 usuarioDTO.MembresiaPorUsuarioId = membresiaPorUsuario.MembresiaPorUsuarioId;
                 usuarioDTO.TipoUsuarioId = membresiaPorUsuario.TipoUsuarioId;
                 usuarioDTO.MembresiaId = membresia.MembresiaId;
@@ -235,7 +231,7 @@ namespace Servicios.Fachada.Controllers.Sistema
 
             var usuario = DbContext.Usuario.Where(p => p.UsuarioId == usuarioId).Include(p => p.Persona).Include(p => p.UsuarioEnmascarado).ThenInclude(p => p.Persona).Include(p => p.Idioma).FirstOrDefault();
 
-            bool enmascarado = usuario.UsuarioEnmascaradoId != null ? true : false;
+            bool enmascarado = usuario.UsuarioEnmascaradoId != null;
 
             List<string> nomAux = new List<string>();
             nomAux.Add(enmascarado ? usuario.UsuarioEnmascarado.Persona.Nombres : usuario.Persona.Nombres);
