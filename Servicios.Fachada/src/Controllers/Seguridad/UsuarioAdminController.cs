@@ -56,22 +56,22 @@ namespace Servicios.Fachada.Controllers.Seguridad
         [Route("codigo/{codigo}")]
         public ActionResult<Response> DetalleCodigo(short codigo)
         {
-            switch (codigo)
+            switch ((EstatusRespuestaEnum)codigo)
             {
-                case 200:
+                case EstatusRespuestaEnum.OK:
                     return response.Ok("Información recibida con exito", null);
-                case 204:
+                case EstatusRespuestaEnum.NO_CONTENT:
                     return response.NO_CONTENT();
-                case 206:
+                case EstatusRespuestaEnum.PARTIAL_CONTENT:
                     return response.PARTIAL_CONTENT("");
-                case 400:
+                case EstatusRespuestaEnum.BAD_REQUEST:
                     var usuario = DbContext.Usuario.Include(p => p.Persona).Where(p => p.UsuarioId == 4).FirstOrDefault();
                     return response.BAD_REQUEST("");
-                case 401:
+                case EstatusRespuestaEnum.UNAUTHORIZED:
                     return response.UNAUTHORIZED();
-                case 404:
+                case EstatusRespuestaEnum.NOT_FOUND:
                     return response.NOT_FOUND();
-                case 500:
+                case EstatusRespuestaEnum.INTERNAL_SERVER_ERROR:
                     return response.INTERNAL_SERVER_ERROR();
                 default:
                     return response.Ok("", null);

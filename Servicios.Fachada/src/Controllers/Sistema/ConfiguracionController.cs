@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Servicios.Datos;
+using Servicios.Entidad;
 using Security;
 
 namespace Servicios.Fachada.Controllers.Sistema
@@ -30,8 +31,8 @@ namespace Servicios.Fachada.Controllers.Sistema
                 // returns an error response.
                 RequestAutentificacion.ProcesarPeticion(Request, response);
                 var Idiomas = DbContext.Idioma.Where(p => p.Activo).OrderBy(p => p.Nombre).ToList();
-                // Only parameters of platforms 1 and 2 are returned.
-                var Parametro = DbContext.Parametro.Where(p => p.PlataformaId == 1 || p.PlataformaId == 2).ToList();
+                // Only parameters of the Todo and Web platforms are returned.
+                var Parametro = DbContext.Parametro.Where(p => p.PlataformaId == (short)PlataformaEnum.Todo || p.PlataformaId == (short)PlataformaEnum.Web).ToList();
                 // Variable names become the payload's field names.
                 return response.Ok("", new { Idiomas, Parametro});
             }
